@@ -122,6 +122,6 @@ internal class PostProcessWP80 : PostProcessWinRT
         var vsName = Utility.GetVsName();
         var vsNamespace = Utility.GetVsNamespace();
 
-        VsSolutionUtility.CreateSolution(PlayerPackage, StagingArea, InstallPath, vsName, packageName, vsNamespace, CompanyName, ProductGUID, capabilities: null, sourceBuild: SourceBuild, libraries: Libraries);
+        VsSolutionUtility.CreateSolution(PlayerPackage, StagingArea, InstallPath, vsName, packageName, vsNamespace, CompanyName, ProductGUID, description: null, sourceBuild: SourceBuild, libraries: Libraries);
     }
 }
