@@ -169,7 +169,7 @@ internal class VsProject
         e.AppendChild(this.GetElement("SupportedCultures"));
         e.AppendChild(this.GetElement("XapOutputs", "true"));
 		e.AppendChild(this.GetElement("GenerateSilverlightManifest", "true"));
-        e.AppendChild(this.GetElement("XapFilename", string.Format("{0}_$(Configuration)_$(Platform).xap", this.Namespace)));
+        e.AppendChild(this.GetElement("XapFilename", string.Format("{0}_$(Configuration)_$(Platform).xap", this.Name)));
         e.AppendChild(this.GetElement("SilverlightManifestTemplate", @"Properties\AppManifest.xml"));
         e.AppendChild(this.GetElement("SilverlightAppEntry", string.Format("{0}.App", this.Namespace)));
         e.AppendChild(this.GetElement("ValidateXaml", "true"));
