@@ -42,29 +42,24 @@ internal sealed class UnityProject : IDisposable
         return Program.Main(new[] { this.Folder, this.Build }.Concat(more).ToArray());
     }
 
-    // The start's build with a player package whose two tools run the given script; the start's own where it is null.
-    public void PostProcess(string toolScript = null)
+    // The start's build, with a player package whose two tools run the given script.
+    public void PostProcess(string toolScript)
     {
         Directory.SetCurrentDirectory(this.Folder);
         PlayerSettings.productName = Path.GetFileName(this.Folder);
-        string playerPackage = Path.Combine(Program.FillRegistry(), "WP8Support");
-        if (toolScript != null)
+        string stubPackage = Path.Combine(Program.FillRegistry(), "WP8Support");
+        string package = Path.Combine(this.Root, "Package");
+        Directory.CreateDirectory(Path.Combine(package, "Tools/rrw"));
+        Directory.CreateSymbolicLink(Path.Combine(package, "Template"), Path.Combine(stubPackage, "Template"));
+        Directory.CreateSymbolicLink(Path.Combine(package, "Players"), Path.Combine(stubPackage, "Players"));
+        foreach (string tool in new[] { "Tools/rrw/rrw.exe", "Tools/AssemblyConverter.exe" })
         {
-            string package = Path.Combine(this.Root, "Package");
-            Directory.CreateDirectory(Path.Combine(package, "Tools/rrw"));
-            Directory.CreateSymbolicLink(Path.Combine(package, "Template"), Path.Combine(playerPackage, "Template"));
-            Directory.CreateSymbolicLink(Path.Combine(package, "Players"), Path.Combine(playerPackage, "Players"));
-            foreach (string tool in new[] { "Tools/rrw/rrw.exe", "Tools/AssemblyConverter.exe" })
-            {
-                // The copy keeps the stand-in's mode, so that it runs.
-                File.Copy(Path.Combine(playerPackage, tool), Path.Combine(package, tool));
-                File.WriteAllText(Path.Combine(package, tool), "#!/usr/bin/env bash\n" + toolScript + "\n");
-            }
-
-            playerPackage = package;
+            // The copy keeps the stand-in's mode, so that it runs.
+            File.Copy(Path.Combine(stubPackage, tool), Path.Combine(package, tool));
+            File.WriteAllText(Path.Combine(package, tool), "#!/usr/bin/env bash\n" + toolScript + "\n");
         }
 
-        Program.Build(Program.LoadModule().CreateBuildPostprocessor(), this.Build, playerPackage);
+        Program.Build(Program.LoadModule().CreateBuildPostprocessor(), this.Build, package);
     }
 
     public void Dispose()

@@ -76,7 +76,7 @@ internal abstract class PostProcessWinRT
     {
         if (this.GetReferenceAssembliesDirectory() == null || this.GetPlatformAssemblyPath() == null)
         {
-            throw new Exception("Failed to find the reference assemblies. " + this.GetSDKNotFoundErrorMessage());
+            throw new Exception("Failed to find the SDK's reference assemblies or platform assembly. " + this.GetSDKNotFoundErrorMessage());
         }
 
         this.RegisterAssemblies();
@@ -172,9 +172,10 @@ internal abstract class PostProcessWinRT
             }
 
             bool dontProcess;
-            if (bool.TryParse(importer.GetPlatformData("WP8", Plugin.dontProcessPluginsTag), out dontProcess) && dontProcess && this.Libraries[name] != null)
+            Library plugin = this.Libraries[name];
+            if (plugin != null && bool.TryParse(importer.GetPlatformData("WP8", Plugin.dontProcessPluginsTag), out dontProcess) && dontProcess)
             {
-                this.Libraries[name].Process = false;
+                plugin.Process = false;
             }
         }
     }
