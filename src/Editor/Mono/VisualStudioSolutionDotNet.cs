@@ -11,11 +11,11 @@ internal class VsProject
 
 	private XmlDocument document;
 
-	public VsProject(Guid guid, string name, string namezpace, bool sourceBuild, LibraryCollection libraries)
+	public VsProject(Guid guid, string name, string vsNamespace, bool sourceBuild, LibraryCollection libraries)
 	{
 		this.Guid = guid;
 		this.Name = name;
-		this.Namespace = namezpace;
+		this.Namespace = vsNamespace;
 		this.SourceBuild = sourceBuild;
 		this.libraries = libraries;
 	}

@@ -69,7 +69,7 @@ internal static class VsSolutionUtility
 
 		private readonly string ns;
 
-		public TemplateVisitor(string templateFolder, string targetFolder, string nameszpace, string package, string name, string company, Guid guid, string description)
+		public TemplateVisitor(string templateFolder, string targetFolder, string vsNamespace, string package, string name, string company, Guid guid, string description)
         {
 			this.templateFolder = templateFolder;
 			this.targetFolder = targetFolder;
@@ -78,7 +78,7 @@ internal static class VsSolutionUtility
 	        this.company = company.Length <= 50 ? company : company.Substring(0, 50);
 	        this.guid = guid;
 			this.description = description;
-			this.ns = nameszpace;
+			this.ns = vsNamespace;
         }
 
         public override void VisitFolder(string path)

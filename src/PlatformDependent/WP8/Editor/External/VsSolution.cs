@@ -6,9 +6,9 @@ internal class VsSolution
 {
     private readonly VsProject project;
 
-    public VsSolution(Guid guid, string name, string namezspace, bool sourceBuild, LibraryCollection libraries)
+    public VsSolution(Guid guid, string name, string vsNamespace, bool sourceBuild, LibraryCollection libraries)
     {
-        this.project = new VsProject(guid, name, namezspace, sourceBuild, libraries);
+        this.project = new VsProject(guid, name, vsNamespace, sourceBuild, libraries);
     }
 
     public VsProject Project
