@@ -63,12 +63,12 @@ namespace UnityEditor.WP8
             if (args.target != BuildTarget.WP8Player)
                 throw new ArgumentException("Invalid build target.", "target");
 
-            string VsPackageName = Utility.GetVsName();
+            string vsName = Utility.GetVsName();
 
             // Build Visual Studio project.
             bool isDebuggingEnabled = (args.options & BuildOptions.Development) != 0;
 
-            string xapPath = Build(FileUtil.NiceWinPath(args.installPath), VsPackageName, isDebuggingEnabled ? "Release" : "Master", "ARM");
+            string xapPath = Build(FileUtil.NiceWinPath(args.installPath), vsName, isDebuggingEnabled ? "Release" : "Master", "ARM");
 
             // Deploy and run.
             Run(args.playerPackage, xapPath);
@@ -173,11 +173,11 @@ namespace UnityEditor.WP8
             return result;
         }
 
-        private static string Build(string installPath, string packageName, string configuration, string platform)
+        private static string Build(string installPath, string vsName, string configuration, string platform)
         {
             string msbuild = Path.Combine(Utility.GetFrameworkPath(), "MSBuild.exe");
             string args = string.Format("\"{0}\\{1}.sln\" /nologo /maxcpucount /p:Configuration={2} /p:Platform={3} /clp:Verbosity=minimal",
-                installPath, packageName, configuration, platform);
+                installPath, vsName, configuration, platform);
             string result;
             int exitCode = Utility.RunAndWait(msbuild, args, out result);
 
@@ -186,7 +186,7 @@ namespace UnityEditor.WP8
                 throw new Exception("Failed to build Visual Studio project. Output:\n" + result);
             }
 
-            return Path.Combine(installPath, string.Format("{0}\\Bin\\{2}\\{1}\\{0}_{1}_{2}.xap", packageName, configuration, platform));
+            return Path.Combine(installPath, string.Format("{0}\\Bin\\{2}\\{1}\\{0}_{1}_{2}.xap", vsName, configuration, platform));
         }
 
         private static void Run(string playerPackage, string xap)
