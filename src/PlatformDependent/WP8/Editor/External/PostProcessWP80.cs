@@ -46,10 +46,8 @@ internal class PostProcessWP80 : PostProcessWinRT
 
     protected override IEnumerable<string> GetReferenceAssembliesDirectories()
     {
-        IEnumerable<string> baseDirs = base.GetReferenceAssembliesDirectories().ToList();
-
         // Expand reference assemblies path
-        List<String> refAssemblies = baseDirs.ToList();
+        List<string> refAssemblies = base.GetReferenceAssembliesDirectories().ToList();
 
         string wpsdkAssemblyExDir = GetAssemblyExDirectory();
         if (!string.IsNullOrEmpty(wpsdkAssemblyExDir))
