@@ -144,7 +144,7 @@ EndGlobal
         doc.Load(fileName);
 
         var msNamespace = new XmlNamespaceManager(doc.NameTable);
-        msNamespace.AddNamespace("ns", "http://schemas.microsoft.com/developer/msbuild/2003");
+        msNamespace.AddNamespace("ns", VsProject.namespaceURI);
 
         string projectGuidText = doc.SelectSingleNode("/ns:Project/ns:PropertyGroup[@Label='Globals']/ns:ProjectGUID/text()", msNamespace).Value;
         
